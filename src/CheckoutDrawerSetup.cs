@@ -305,10 +305,11 @@ public static class CheckoutDrawerSetup
             Plugin.StaticLogger.LogWarning("No CheckoutChangeManager found for the drawer, the additional coins cannot be given as change.");
         }
 
-        //Register our own clones of the 50 cent prefab as new money prefabs.
-        if (coin6Prefab == null || coin7Prefab == null)
+        //Register our own clones of the 50 cent prefab as new money prefabs, once the money
+        //generator is ready.
+        var generator = MyBox.Singleton<MoneyGenerator>.Instance;
+        if ((coin6Prefab == null || coin7Prefab == null) && generator != null && generator.m_MoneyPrefabs != null)
         {
-            var generator = MyBox.Singleton<MoneyGenerator>.Instance;
             var prefabs = generator.m_MoneyPrefabs.Where(x => x != null).ToList();
             // Matching goes through the original value cache, so the 50 cent prefab is found even
             // after its value was changed.
@@ -330,12 +331,15 @@ public static class CheckoutDrawerSetup
             }
             generator.m_MoneyPrefabs = prefabs.ToArray();
         }
-        // These run on every call, so the shared prefab clones take the current Coin6 and Coin7
-        // configs again for each drawer.
+        // These run on every call, so the shared prefab clones, once they exist, take the current
+        // Coin6 and Coin7 configs again for each drawer.
         Plugin.Coin6.ApplyTo(coin25.GetComponent<MoneyPack>());
         Plugin.Coin7.ApplyTo(coin10.GetComponent<MoneyPack>());
-        Plugin.Coin6.ApplyTo(coin6Prefab);
-        Plugin.Coin7.ApplyTo(coin7Prefab);
+        if (coin6Prefab != null && coin7Prefab != null)
+        {
+            Plugin.Coin6.ApplyTo(coin6Prefab);
+            Plugin.Coin7.ApplyTo(coin7Prefab);
+        }
 
         //Reuse the $1 label for the first new slot and a clone of it, moved level with the
         //divider along the line between the new slots, for the second one, and pin both.

@@ -45,6 +45,7 @@ public static class TextureLoader
         if (!ImageConversion.LoadImage(texture, bytes))
         {
             Plugin.StaticLogger.LogError($"Could not decode texture {name} ({customFileName})");
+            UnityEngine.Object.Destroy(texture);
             return null;
         }
         texture.name = "CurrencyChanger_" + name;

@@ -103,18 +103,19 @@ public class DrawerRules : PluginTest
     }
 
     [Fact]
-    public void PrefabsWaitForTheGeneratorAndAreAppliedOnALaterSetup()
+    public void PrefabsAndCoinClonesWaitForTheGeneratorAndAreAddedOnALaterSetup()
     {
-        Plugin.EnableAdditionalCoinCompartments.Value = false;
         var shop = new Shop();
         var prefabs = shop.Generator.m_MoneyPrefabs!;
         shop.Generator.m_MoneyPrefabs = null;
         shop.Drawer.Awake();
         Assert.Equal(0.25f, prefabs[3].m_Value);
         Assert.Equal(0.2f, shop.Drawer.MoneySlots![3].m_Value);
+        Assert.Equal("0,20 €", Labels(shop)[8]);
         shop.Generator.m_MoneyPrefabs = prefabs;
         shop.Drawer.Awake();
         Assert.Equal(0.2f, prefabs[3].m_Value);
+        Assert.Equal(2f, shop.Generator.m_MoneyPrefabs[^1].m_Value);
     }
 
     [Fact]
