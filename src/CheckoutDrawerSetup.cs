@@ -287,8 +287,8 @@ public static class CheckoutDrawerSetup
 
         // The true argument lets an inactive parent manager be found too.
         var manager = drawer.GetComponentInParent<CheckoutChangeManager>(true);
-        var coin25 = CloneCoinSlot(coin5, drawerTr, new Vector3(coinOrigin.x, 0.04f, coinOrigin.z - 0.035f));
-        var coin10 = CloneCoinSlot(coin5, drawerTr, new Vector3(coinOrigin.x, 0.04f, coinOrigin.z + 0.035f));
+        var coin6Slot = CloneCoinSlot(coin5, drawerTr, new Vector3(coinOrigin.x, 0.04f, coinOrigin.z - 0.035f));
+        var coin7Slot = CloneCoinSlot(coin5, drawerTr, new Vector3(coinOrigin.x, 0.04f, coinOrigin.z + 0.035f));
 
         //Replace the $1 bill slot with the new slots in the CheckoutChangeManager's money packs.
         if (manager != null)
@@ -296,8 +296,8 @@ public static class CheckoutDrawerSetup
             // With no existing packs the list holds only the two new ones; otherwise null entries
             // and the $1 slot are dropped.
             var list = manager.m_MoneyPacks is null ? new List<MoneyPack>() : manager.m_MoneyPacks.Where(x => x != null && x != bill1).ToList();
-            list.Add(coin25.GetComponent<MoneyPack>());
-            list.Add(coin10.GetComponent<MoneyPack>());
+            list.Add(coin6Slot.GetComponent<MoneyPack>());
+            list.Add(coin7Slot.GetComponent<MoneyPack>());
             manager.m_MoneyPacks = list.ToArray();
         }
         else
@@ -333,8 +333,8 @@ public static class CheckoutDrawerSetup
         }
         // These run on every call, so the shared prefab clones, once they exist, take the current
         // Coin6 and Coin7 configs again for each drawer.
-        Plugin.Coin6.ApplyTo(coin25.GetComponent<MoneyPack>());
-        Plugin.Coin7.ApplyTo(coin10.GetComponent<MoneyPack>());
+        Plugin.Coin6.ApplyTo(coin6Slot.GetComponent<MoneyPack>());
+        Plugin.Coin7.ApplyTo(coin7Slot.GetComponent<MoneyPack>());
         if (coin6Prefab != null && coin7Prefab != null)
         {
             Plugin.Coin6.ApplyTo(coin6Prefab);
@@ -345,19 +345,18 @@ public static class CheckoutDrawerSetup
         //divider along the line between the new slots, for the second one, and pin both.
         if (bill1Label != null)
         {
-            var label1 = bill1Label;
             var label2 = UnityEngine.Object.Instantiate(bill1Label.gameObject, bill1Label.transform.parent).GetComponent<TMP_Text>();
-            var direction = (coin10.transform.position - coin25.transform.position).normalized;
+            var direction = (coin7Slot.transform.position - coin6Slot.transform.position).normalized;
             // Only the part of the label to divider offset along the line between the slots is
             // used; for an offset of (0.02, 0, -0.03) and a direction of (0, 0, 1), separation is
             // -0.03, so the copy moves 0.03 back along z and keeps its sideways offset.
             float separation = Vector3.Dot(divider.transform.position - bill1Label.transform.position, direction);
             label2.transform.position = bill1Label.transform.position + direction * separation;
 
-            PinTransform(label1.gameObject);
+            PinTransform(bill1Label.gameObject);
             PinTransform(label2.gameObject);
 
-            Plugin.Coin6.ApplyTo(label1);
+            Plugin.Coin6.ApplyTo(bill1Label);
             Plugin.Coin7.ApplyTo(label2);
         }
     }
