@@ -166,26 +166,26 @@ public static class MoneyMeshes
         return Build(vertices, normals, uvs, triangles);
     }
 
-    private static Mesh CreateBill(Vector3 e, Vector3 c)
+    private static Mesh CreateBill(Vector3 extents, Vector3 center)
     {
         List<Vector3> vertices = new List<Vector3>();
         List<Vector3> normals = new List<Vector3>();
         List<Vector2> uvs = new List<Vector2>();
         List<int> triangles = new List<int>();
-        // Maps x from -e.x..e.x to u 1..0 and z from -e.z..e.z to v 1..0, so for example corner
-        // (e.x, e.z) gives UV (0, 0).
-        Vector2 Uv(float x, float z) => new Vector2(0.5f - x / (2f * e.x), 0.5f - z / (2f * e.z));
+        // Maps x from -extents.x..extents.x to u 1..0 and z from -extents.z..extents.z to v 1..0,
+        // so for example corner (extents.x, extents.z) gives UV (0, 0).
+        Vector2 Uv(float x, float z) => new Vector2(0.5f - x / (2f * extents.x), 0.5f - z / (2f * extents.z));
 
-        void Quad(Vector3 a, Vector3 b, Vector3 cc, Vector3 d, Vector3 normal,
+        void Quad(Vector3 a, Vector3 b, Vector3 c, Vector3 d, Vector3 normal,
             Vector2 ua, Vector2 ub, Vector2 uc, Vector2 ud)
         {
             int i = vertices.Count;
-            vertices.Add(c + a); vertices.Add(c + b); vertices.Add(c + cc); vertices.Add(c + d);
+            vertices.Add(center + a); vertices.Add(center + b); vertices.Add(center + c); vertices.Add(center + d);
             for (int n = 0; n < 4; n++) normals.Add(normal);
             uvs.Add(ua); uvs.Add(ub); uvs.Add(uc); uvs.Add(ud);
             // Chooses the winding from the corner order so each quad's front faces the given
             // normal.
-            if (Vector3.Dot(Vector3.Cross(b - a, cc - a), normal) >= 0f)
+            if (Vector3.Dot(Vector3.Cross(b - a, c - a), normal) >= 0f)
             {
                 triangles.AddRange(new[] { i, i + 1, i + 2, i, i + 2, i + 3 });
             }
@@ -195,8 +195,8 @@ public static class MoneyMeshes
             }
         }
 
-        Vector3 p(float sx, float sy, float sz) => new Vector3(sx * e.x, sy * e.y, sz * e.z);
-        Vector2 U(float sx, float sz) => Uv(sx * e.x, sz * e.z);
+        Vector3 p(float sx, float sy, float sz) => new Vector3(sx * extents.x, sy * extents.y, sz * extents.z);
+        Vector2 U(float sx, float sz) => Uv(sx * extents.x, sz * extents.z);
 
         // The top and bottom faces carry the full image. On the four sides the UVs collapse to a
         // single edge row or column; for example, the forward face has v = 0 at every corner.
