@@ -32,8 +32,7 @@ namespace CurrencyChanger2.Patches
 
         public static void Postfix(ref string __result, float money, object[] __args)
         {
-            string original = __result;
-            __result = Convert(original);
+            __result = Convert(__result);
 
             TMP_Text? replacement = null;
             if (__args != null)
